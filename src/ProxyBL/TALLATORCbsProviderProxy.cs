@@ -7,10 +7,8 @@ using Allavo.Bacps.CbsMiddleware.BankProcessor.TallatorCbsProvider.Response;
 using Allavo.Bacps.CbsMiddleware.BankProcessor.TallatorCbsProvider.Type;
 using Allavo.Bacps.CbsMiddleware.CbsProviderProxy.DAL.T24;
 using Allavo.Bacps.CbsMiddleware.CbsProviderProxy.Enumeration;
-using Allavo.Bacps.CbsMiddleware.CbsProviderProxy.ItemProfile.Repository;
 using Allavo.Bacps.CbsMiddleware.CbsProviderProxy.ProxyException;
 using Allavo.Bacps.CbsMiddleware.CbsProviderProxy.Repository;
-using Allavo.Bacps.CbsMiddleware.CbsProviderProxy.Repository.Contracts;
 using Allavo.Bacps.CbsMiddleware.CbsProviderProxy.Types.TALLATOR;
 using Allavo.Bacps.CbsMiddleware.CbsProviderProxy.Util;
 using Allavo.Bacps.CbsMiddleware.Common;
@@ -18,6 +16,7 @@ using Allavo.Bacps.CbsMiddleware.Common.Dto.Request.T24;
 using Allavo.Bacps.CbsMiddleware.Common.Dto.Response.T24;
 using CLUtils.Extensions;
 using Allavo.Bacps.CbsMiddleware.CbsSystemIntegratorFactory;
+using MBLT24ClearingType = Allavo.Bacps.CbsMiddleware.CbsProviderProxy.Enumeration.ClearingSession;
 
 namespace Allavo.Bacps.CbsMiddleware.CbsProviderProxy.ProxyBL {
     public class TALLATORCbsProviderProxy : ProviderProxyBase {
@@ -537,7 +536,7 @@ namespace Allavo.Bacps.CbsMiddleware.CbsProviderProxy.ProxyBL {
                 t24TransactionProfile.LastErrorMessage =
                     cbsCollectionResponse.CbsResponseBase.ErrorMessage.Truncate(100);
             }
-            AddCbsTransactionEvent(cbsCollectionResponse.CbsResponseBase, traceId, T24CbsRequestType.OutwardAuthorizatinRequest, cbsCollectionResponse.CbsTransactionNo);
+            AddCbsTransactionEvent(cbsCollectionResponse.CbsResponseBase, traceId, T24CbsRequestType.OutwardCollectonRequest, cbsCollectionResponse.CbsTransactionNo);
 
             try {
                 SaveChanges();
@@ -599,7 +598,7 @@ namespace Allavo.Bacps.CbsMiddleware.CbsProviderProxy.ProxyBL {
                 t24TransactionProfile.LastErrorMessage =
                     cbsCollectionResponse.CbsResponseBase.ErrorMessage.Truncate(100);
             }
-            AddCbsTransactionEvent(cbsCollectionResponse.CbsResponseBase, traceId, T24CbsRequestType.OutwardAuthorizatinRequest, cbsCollectionResponse.CbsTransactionNo);
+            AddCbsTransactionEvent(cbsCollectionResponse.CbsResponseBase, traceId, T24CbsRequestType.OutwardCollectionAuthorizationRequest, cbsCollectionResponse.CbsTransactionNo);
 
             try {
                 SaveChanges();

@@ -1,0 +1,11 @@
+namespace Allavo.Bacps.CbsMiddleware.BankProcessor.TallatorCbsProvider.Type
+{
+    /// <summary>
+    /// Sent to the CBS by name.
+    /// </summary>
+    public enum CbsCurrencyType
+    {
+        Local,
+        Foreign
+    }
+}

@@ -1,0 +1,15 @@
+namespace Allavo.Bacps.CbsMiddleware.BankProcessor.TallatorCbsProvider.Type
+{
+    /// <summary>
+    /// Sent to the CBS by name.
+    /// </summary>
+    public enum T24CbsCurrencyName
+    {
+        BDT,
+        USD,
+        CAD,
+        JPY,
+        GBP,
+        EUR
+    }
+}
