@@ -107,8 +107,8 @@ namespace TallatorCbs
                 return Error("", refNo, "EB-SECURITY", "Wrong middleware user id, password or method name");
             }
             string[] parts = (form["InputString"] ?? "").Split(',');
-            string[] operation = parts[Math.Min(1, parts.Length - 1)].Split('/');
-            if (parts.Length < 4 || operation.Length != 3)
+            string[] operation = parts.Length < 4 ? new string[0] : parts[1].Split('/');
+            if (operation.Length != 3)
             {
                 return Error("", refNo, "EB-REQUEST", "Unreadable input string");
             }
