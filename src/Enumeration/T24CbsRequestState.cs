@@ -9,7 +9,7 @@ namespace Allavo.Bacps.CbsMiddleware.CbsProviderProxy.Enumeration
         WaitingForOutwardAuthorization = 1,
         WaitingForOutwardCollectionRequest = 2,
         WaitingForOutwardCollectionAuthorization = 3,
-        WaitingForInwardAuthorization = 5,
+        WaitingForInwardAuthorization = 4,
         ProcessSuccessful = 5,
 
         //====Rejected Status====

@@ -34,8 +34,7 @@ namespace Allavo.Bacps.CbsMiddleware.CbsProviderProxy.ProxyBL
         }
 
         /// <summary>
-        /// Concurrency and validation failures are rethrown, while update and other failures are
-        /// only logged and not rethrown.
+        /// Every failure is rethrown; validation, update and other failures are logged first.
         /// </summary>
         public void SaveChanges()
         {
@@ -71,10 +70,12 @@ namespace Allavo.Bacps.CbsMiddleware.CbsProviderProxy.ProxyBL
                 // Only the inner exception is logged, because it usually carries the database
                 // error.
                 ProxyLogger.Debug(ex.InnerException);
+                throw;
             }
             catch (Exception ex)
             {
                 ProxyLogger.Debug(ex);
+                throw;
             }
         }
 

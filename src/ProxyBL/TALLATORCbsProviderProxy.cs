@@ -193,7 +193,7 @@ namespace Allavo.Bacps.CbsMiddleware.CbsProviderProxy.ProxyBL {
             }
             catch (Exception e) {
                 DropStore();
-                throw new CbsProxyProcessRequestException("Error Occured while executing transaction in CL CBS Middleware. Cbs Transaction might be executed successfully");
+                throw e as CbsProxyProcessRequestException ?? new CbsProxyProcessRequestException("Error Occured while executing transaction in CL CBS Middleware. Cbs Transaction might be executed successfully");
             }
             return result;
         }
@@ -283,7 +283,7 @@ namespace Allavo.Bacps.CbsMiddleware.CbsProviderProxy.ProxyBL {
             catch (Exception e)
             {
                 DropStore();
-                throw new CbsProxyProcessRequestException(
+                throw e as CbsProxyProcessRequestException ?? new CbsProxyProcessRequestException(
                     "Error Occured while executing transaction in CL CBS Middleware. Cbs Transaction might be executed successfully");
             }
             return result;
@@ -367,7 +367,7 @@ namespace Allavo.Bacps.CbsMiddleware.CbsProviderProxy.ProxyBL {
             catch (Exception e)
             {
                 DropStore();
-                throw new CbsProxyProcessRequestException(
+                throw e as CbsProxyProcessRequestException ?? new CbsProxyProcessRequestException(
                     "Error Occured while executing transaction in CL CBS Middleware. Cbs Transaction might be executed successfully");
             }
 
@@ -428,7 +428,7 @@ namespace Allavo.Bacps.CbsMiddleware.CbsProviderProxy.ProxyBL {
             }
             catch (Exception e) {
                 DropStore();
-                throw new CbsProxyProcessRequestException("Error Occured while executing transaction in CL CBS Middleware. Cbs Transaction might be executed successfully");
+                throw e as CbsProxyProcessRequestException ?? new CbsProxyProcessRequestException("Error Occured while executing transaction in CL CBS Middleware. Cbs Transaction might be executed successfully");
             }
 
         }
@@ -483,7 +483,7 @@ namespace Allavo.Bacps.CbsMiddleware.CbsProviderProxy.ProxyBL {
             }
             catch (Exception e) {
                 DropStore();
-                throw new CbsProxyProcessRequestException("Error Occured while executing transaction in CL CBS Middleware. Cbs Transaction might be executed successfully");
+                throw e as CbsProxyProcessRequestException ?? new CbsProxyProcessRequestException("Error Occured while executing transaction in CL CBS Middleware. Cbs Transaction might be executed successfully");
             }
         }
 
@@ -547,7 +547,7 @@ namespace Allavo.Bacps.CbsMiddleware.CbsProviderProxy.ProxyBL {
             }
             catch (Exception e) {
                 DropStore();
-                throw new CbsProxyProcessRequestException("Error Occured while executing transaction in CL CBS Middleware. Cbs Transaction might be executed successfully");
+                throw e as CbsProxyProcessRequestException ?? new CbsProxyProcessRequestException("Error Occured while executing transaction in CL CBS Middleware. Cbs Transaction might be executed successfully");
             }
         }
 
@@ -591,7 +591,7 @@ namespace Allavo.Bacps.CbsMiddleware.CbsProviderProxy.ProxyBL {
                 t24TransactionProfile.CbsOutwardCollectionAuthorizationTxNo = cbsCollectionResponse.CbsTransactionNo;
                 t24TransactionProfile.LastErrorCode = null;
                 t24TransactionProfile.LastErrorMessage = null;
-                t24TransactionProfile.Status = (int) TALLATORCbsProviderProxyEntityStatus.InwardFtPassed;
+                t24TransactionProfile.Status = (int) TALLATORCbsProviderProxyEntityStatus.OutwardCollectionAuthorizationPassed;
             }
             else {
                 t24TransactionProfile.LastErrorCode = cbsCollectionResponse.CbsResponseBase.ErrorCode;
@@ -609,7 +609,7 @@ namespace Allavo.Bacps.CbsMiddleware.CbsProviderProxy.ProxyBL {
             }
             catch (Exception e) {
                 DropStore();
-                throw new CbsProxyProcessRequestException("Error Occured while executing transaction in CL CBS Middleware. Cbs Transaction might be executed successfully");
+                throw e as CbsProxyProcessRequestException ?? new CbsProxyProcessRequestException("Error Occured while executing transaction in CL CBS Middleware. Cbs Transaction might be executed successfully");
             }
         }
 
@@ -620,7 +620,6 @@ namespace Allavo.Bacps.CbsMiddleware.CbsProviderProxy.ProxyBL {
         public TallatorCbsFtResponse SendInwardFundTransferRequest(TallatorCbsFtRequest cbsFtRequest) {
             var result = new TallatorCbsFtResponse();
             T24CbsTraceIdWiseTransactionProfile t24TransactionProfile = RepoStore.T24TransactionProfileRepository.GetOrCreateNew(cbsFtRequest.CallerTraceIdId);
-            t24TransactionProfile.Status = (int)TALLATORCbsProviderProxyEntityStatus.OutwardFt;
 
             bool isAlreadyProcessed = t24TransactionProfile.Status != (int)TALLATORCbsProviderProxyEntityStatus.InwardFt &&
                                       !t24TransactionProfile.CbsFtTxNo.IsNullOrEmtpy();
@@ -689,7 +688,7 @@ namespace Allavo.Bacps.CbsMiddleware.CbsProviderProxy.ProxyBL {
             }
             catch (Exception e) {
                 DropStore();
-                throw new CbsProxyProcessRequestException("Error Occured while executing transaction in CL CBS Middleware. Cbs Transaction might be executed successfully");
+                throw e as CbsProxyProcessRequestException ?? new CbsProxyProcessRequestException("Error Occured while executing transaction in CL CBS Middleware. Cbs Transaction might be executed successfully");
             }
             return result;
         }
@@ -741,7 +740,7 @@ namespace Allavo.Bacps.CbsMiddleware.CbsProviderProxy.ProxyBL {
                 t24TransactionProfile.LastErrorMessage = null;
                 
                 t24TransactionProfile.CbsAuthorizationTxNo = cbsAuthorizationResponse.CbsTransactionNo;
-                t24TransactionProfile.Status = (int)TALLATORCbsProviderProxyEntityStatus.InwardFtPassed;
+                t24TransactionProfile.Status = (int)TALLATORCbsProviderProxyEntityStatus.InwardAuthorizationPassed;
             }
             else
             {
@@ -760,7 +759,7 @@ namespace Allavo.Bacps.CbsMiddleware.CbsProviderProxy.ProxyBL {
             }
             catch (Exception e) {
                 DropStore();
-                throw new CbsProxyProcessRequestException("Error Occured while executing transaction in CL CBS Middleware. Cbs Transaction might be executed successfully");
+                throw e as CbsProxyProcessRequestException ?? new CbsProxyProcessRequestException("Error Occured while executing transaction in CL CBS Middleware. Cbs Transaction might be executed successfully");
             }
         }
 

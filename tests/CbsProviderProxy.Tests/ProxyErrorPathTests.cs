@@ -1,3 +1,6 @@
+using System;
+using System.Data.SQLite;
+using System.IO;
 using Allavo.Bacps.CbsMiddleware.BankProcessor.TallatorCbsProvider;
 using Allavo.Bacps.CbsMiddleware.BankProcessor.TallatorCbsProvider.Request;
 using Allavo.Bacps.CbsMiddleware.CbsProviderProxy.Enumeration;
@@ -27,8 +30,10 @@ namespace Allavo.Bacps.CbsMiddleware.CbsProviderProxy.Tests
         {
             string traceId = NewTraceId();
 
-            Assert.Throws<CbsProxyProcessRequestException>(() =>
+            var exception = Assert.Throws<CbsProxyProcessRequestException>(() =>
                 new TALLATORCbsProviderProxy().SendOutwardFundTransferRequest(FtRequest(traceId, OutwardClearingAccount, "010000000000000")));
+
+            Assert.Equal("Account 010000000000000 not found", exception.Message);
 
             var profile = Profile(traceId);
             AssertStatus(TALLATORCbsProviderProxyEntityStatus.OutwardFt, profile);
@@ -40,6 +45,25 @@ namespace Allavo.Bacps.CbsMiddleware.CbsProviderProxy.Tests
 
             Assert.StartsWith("FT", ftNo);
             Assert.Null(Profile(traceId).LastErrorCode);
+        }
+
+        [Fact]
+        public void SaveFailure_IsThrownAfterTheCbsCall_AndNothingIsRecorded()
+        {
+            string traceId = "UNSAVED" + NewTraceId();
+            using (var connection = new SQLiteConnection("data source=" + Path.Combine(AppContext.BaseDirectory, "proxy-tests.db")))
+            using (var command = new SQLiteCommand("CREATE TRIGGER IF NOT EXISTS RefuseUnsaved BEFORE INSERT ON T24CbsRequestEvent " +
+                "WHEN NEW.TraceId LIKE 'UNSAVED%' BEGIN SELECT RAISE(ABORT, 'disk refused'); END", connection))
+            {
+                connection.Open();
+                command.ExecuteNonQuery();
+            }
+
+            var exception = Assert.Throws<CbsProxyProcessRequestException>(() =>
+                new TALLATORCbsProviderProxy().SendOutwardFundTransferRequest(OutwardRequest(traceId)));
+
+            Assert.Equal("Error Occured while executing transaction in CL CBS Middleware. Cbs Transaction might be executed successfully", exception.Message);
+            Assert.Null(Profile(traceId));
         }
 
         [Fact]

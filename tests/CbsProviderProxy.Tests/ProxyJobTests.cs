@@ -112,6 +112,7 @@ namespace Allavo.Bacps.CbsMiddleware.CbsProviderProxy.Tests
             var profile = Profile(traceId);
             Assert.StartsWith("CC", profile.CbsOutwardCollectionAuthorizationTxNo);
             Assert.Equal(profile.CbsOutwardCCNo, profile.CbsOutwardCollectionAuthorizationTxNo);
+            AssertStatus(TALLATORCbsProviderProxyEntityStatus.OutwardCollectionAuthorizationPassed, profile);
             AssertLastEvent(traceId, T24CbsRequestType.OutwardCollectionAuthorizationRequest, true, profile.CbsOutwardCCNo);
         }
 
@@ -136,10 +137,16 @@ namespace Allavo.Bacps.CbsMiddleware.CbsProviderProxy.Tests
             string traceId = NewTraceId();
             var proxy = new TALLATORCbsProviderProxy();
             string ftNo = proxy.SendInwardFundTransferRequest(FtRequest(traceId, CustomerAccount, InwardClearingAccount)).CbsFtNo;
+            // A repeat of the FT on the same proxy returns the stored FT and leaves the item ready.
+            Assert.Equal(ftNo, proxy.SendInwardFundTransferRequest(FtRequest(traceId, CustomerAccount, InwardClearingAccount)).CbsFtNo);
 
             proxy.SendInwardAuthorizationRequest(traceId, Branch);
+            proxy.SendInwardAuthorizationRequest(traceId, Branch);
 
-            Assert.Equal(ftNo, Profile(traceId).CbsAuthorizationTxNo);
+            var profile = Profile(traceId);
+            Assert.Equal(ftNo, profile.CbsAuthorizationTxNo);
+            AssertStatus(TALLATORCbsProviderProxyEntityStatus.InwardAuthorizationPassed, profile);
+            Assert.Single(Events(traceId), e => e.RequestType == (byte)T24CbsRequestType.InwardAuthorizationRequest);
             AssertLastEvent(traceId, T24CbsRequestType.InwardAuthorizationRequest, true, ftNo);
         }
 
