@@ -19,6 +19,7 @@ namespace Allavo.Bacps.CbsMiddleware.CbsProviderProxy.Tests
     public class CbsProxyFixture : IDisposable
     {
         public readonly Dictionary<string, string> Settings;
+        public readonly string DatabaseFile = Path.Combine(AppContext.BaseDirectory, "proxy-tests.db");
         private readonly TallatorCbsStandIn _standIn;
 
         public CbsProxyFixture()
@@ -45,9 +46,8 @@ namespace Allavo.Bacps.CbsMiddleware.CbsProviderProxy.Tests
                 { "ShouldUseAccountMapperDb", "false" }
             };
 
-            string databaseFile = Path.Combine(AppContext.BaseDirectory, "proxy-tests.db");
-            File.Delete(databaseFile);
-            using (var connection = new SQLiteConnection("data source=" + databaseFile))
+            File.Delete(DatabaseFile);
+            using (var connection = new SQLiteConnection("data source=" + DatabaseFile))
             {
                 connection.Open();
                 Execute(connection, File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "T24CbsProviderProxy.sql")));
@@ -63,7 +63,7 @@ namespace Allavo.Bacps.CbsMiddleware.CbsProviderProxy.Tests
             _standIn.Start();
         }
 
-        private static void Execute(SQLiteConnection connection, string sql, params string[] values)
+        public static void Execute(SQLiteConnection connection, string sql, params string[] values)
         {
             using (var command = new SQLiteCommand(sql, connection))
             {

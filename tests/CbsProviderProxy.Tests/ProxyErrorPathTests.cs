@@ -1,6 +1,4 @@
-using System;
 using System.Data.SQLite;
-using System.IO;
 using Allavo.Bacps.CbsMiddleware.BankProcessor.TallatorCbsProvider;
 using Allavo.Bacps.CbsMiddleware.BankProcessor.TallatorCbsProvider.Request;
 using Allavo.Bacps.CbsMiddleware.CbsProviderProxy.Enumeration;
@@ -51,12 +49,11 @@ namespace Allavo.Bacps.CbsMiddleware.CbsProviderProxy.Tests
         public void SaveFailure_IsThrownAfterTheCbsCall_AndNothingIsRecorded()
         {
             string traceId = "UNSAVED" + NewTraceId();
-            using (var connection = new SQLiteConnection("data source=" + Path.Combine(AppContext.BaseDirectory, "proxy-tests.db")))
-            using (var command = new SQLiteCommand("CREATE TRIGGER IF NOT EXISTS RefuseUnsaved BEFORE INSERT ON T24CbsRequestEvent " +
-                "WHEN NEW.TraceId LIKE 'UNSAVED%' BEGIN SELECT RAISE(ABORT, 'disk refused'); END", connection))
+            using (var connection = new SQLiteConnection("data source=" + _fixture.DatabaseFile))
             {
                 connection.Open();
-                command.ExecuteNonQuery();
+                CbsProxyFixture.Execute(connection, "CREATE TRIGGER IF NOT EXISTS RefuseUnsaved BEFORE INSERT ON T24CbsRequestEvent " +
+                    "WHEN NEW.TraceId LIKE 'UNSAVED%' BEGIN SELECT RAISE(ABORT, 'disk refused'); END");
             }
 
             var exception = Assert.Throws<CbsProxyProcessRequestException>(() =>
