@@ -11,8 +11,8 @@ namespace Allavo.Bacps.CbsMiddleware.CbsProviderProxy.Repository
         private bool _disposed;
         private DAL.T24.T24CbsProviderProxyEntities _context;
 
-        private T24CbsTransactionProfileRepository _t24RequestEventRepository;
-        private T24CbsRequetEventRepository _t24TransactionProfileRepository;
+        private T24CbsRequestEventRepository _t24RequestEventRepository;
+        private T24CbsTransactionProfileRepository _t24TransactionProfileRepository;
         private CbsProxySettingRepository _cbsProxySettingsRepository;
 
         public RepoStore()
@@ -24,25 +24,25 @@ namespace Allavo.Bacps.CbsMiddleware.CbsProviderProxy.Repository
         /// Each repository is created on first access and reused afterwards. The lazy creation has
         /// no locking, so one instance must not be shared across threads.
         /// </summary>
-        public T24CbsTransactionProfileRepository T24RequestEventRepository
+        public T24CbsRequestEventRepository T24RequestEventRepository
         {
             get
             {
                 if (this._t24RequestEventRepository == null)
                 {
-                    this._t24RequestEventRepository = new T24CbsTransactionProfileRepository(_context);
+                    this._t24RequestEventRepository = new T24CbsRequestEventRepository(_context);
                 }
                 return this._t24RequestEventRepository;
             }
         }
 
-        public T24CbsRequetEventRepository T24TransactionProfileRepository
+        public T24CbsTransactionProfileRepository T24TransactionProfileRepository
         {
             get
             {
                 if (this._t24TransactionProfileRepository == null)
                 {
-                    this._t24TransactionProfileRepository = new T24CbsRequetEventRepository(_context);
+                    this._t24TransactionProfileRepository = new T24CbsTransactionProfileRepository(_context);
                 }
                 return this._t24TransactionProfileRepository;
             }
