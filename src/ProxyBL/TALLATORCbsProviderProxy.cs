@@ -16,13 +16,12 @@ using Allavo.Bacps.CbsMiddleware.Common.Dto.Request.T24;
 using Allavo.Bacps.CbsMiddleware.Common.Dto.Response.T24;
 using CLUtils.Extensions;
 using Allavo.Bacps.CbsMiddleware.CbsSystemIntegratorFactory;
-using MBLT24ClearingType = Allavo.Bacps.CbsMiddleware.CbsProviderProxy.Enumeration.ClearingSession;
 
 namespace Allavo.Bacps.CbsMiddleware.CbsProviderProxy.ProxyBL {
     public class TALLATORCbsProviderProxy : ProviderProxyBase {
-        #region api timeout config key
+        #region Config keys
 
-        private const string CbsWeServiceUrlKey = "CbsWebServiceApiUrl";
+        private const string CbsWebServiceUrlKey = "CbsWebServiceApiUrl";
 
         private const string CbsInputterUserIdKey = "TallatorCbsInputterUserId";
 
@@ -38,9 +37,9 @@ namespace Allavo.Bacps.CbsMiddleware.CbsProviderProxy.ProxyBL {
 
         private const string CbsApiMiddlewareCommonRefKey = "CbsApiMiddlewareFixedRefKey";
 
-        private const string CbsApiMiddlewareCommonMethodName = "CbsApiMiddlewareFixedMethodName";
+        private const string CbsApiMiddlewareCommonMethodNameKey = "CbsApiMiddlewareFixedMethodName";
 
-        private const string CbsInputStringTemplateDir = "T24CbsInputStringTemplateDir";
+        private const string CbsInputStringTemplateDirKey = "T24CbsInputStringTemplateDir";
 
         public const string CbsApiRequestTimeOutKey = "CbsApiMiddlewareTimeout";
 
@@ -72,7 +71,7 @@ namespace Allavo.Bacps.CbsMiddleware.CbsProviderProxy.ProxyBL {
 
         #endregion
 
-        #region Cnstructor
+        #region Constructor
 
         /// <summary>
         /// Runs once per AppDomain, before the first instance is created. If loading a setting
@@ -143,7 +142,7 @@ namespace Allavo.Bacps.CbsMiddleware.CbsProviderProxy.ProxyBL {
                 PaymentDetails = cbsFtRequest.IssuingOrPresentingBankName,
                 IsChargeApplicable = cbsFtRequest.IsChargeApplicable,
                 Amount = cbsFtRequest.Amount,
-                CbsClearingType = (cbsFtRequest.ClearingSession == MBLT24ClearingType.Regular)
+                CbsClearingType = (cbsFtRequest.ClearingSession == ClearingSession.Regular)
                     ? CbsClearingType.Regular
                     : CbsClearingType.Hoc,
                 CbsCurrencyName = MapToProcessorCurrency(cbsFtRequest.CurrencyName),
@@ -238,7 +237,7 @@ namespace Allavo.Bacps.CbsMiddleware.CbsProviderProxy.ProxyBL {
                 PaymentDetails = cbsFtRequest.IssuingOrPresentingBankName,
                 IsChargeApplicable = cbsFtRequest.IsChargeApplicable,
                 Amount = cbsFtRequest.Amount,
-                CbsClearingType = (cbsFtRequest.ClearingSession == MBLT24ClearingType.Regular)
+                CbsClearingType = (cbsFtRequest.ClearingSession == ClearingSession.Regular)
                     ? CbsClearingType.Regular
                     : CbsClearingType.Hoc,
                 CbsCurrencyName = MapToProcessorCurrency(cbsFtRequest.CurrencyName),
@@ -321,7 +320,7 @@ namespace Allavo.Bacps.CbsMiddleware.CbsProviderProxy.ProxyBL {
                 PaymentDetails = cbsFtRequest.IssuingOrPresentingBankName,
                 IsChargeApplicable = cbsFtRequest.IsChargeApplicable,
                 Amount = cbsFtRequest.Amount,
-                CbsClearingType = (cbsFtRequest.ClearingSession == MBLT24ClearingType.Regular)
+                CbsClearingType = (cbsFtRequest.ClearingSession == ClearingSession.Regular)
                     ? CbsClearingType.Regular
                     : CbsClearingType.Hoc,
                 CbsCurrencyName = MapToProcessorCurrency(cbsFtRequest.CurrencyName),
@@ -643,7 +642,7 @@ namespace Allavo.Bacps.CbsMiddleware.CbsProviderProxy.ProxyBL {
                 PaymentDetails = cbsFtRequest.IssuingOrPresentingBankName,
                 IsChargeApplicable = cbsFtRequest.IsChargeApplicable,
                 Amount = cbsFtRequest.Amount,
-                CbsClearingType = (cbsFtRequest.ClearingSession == MBLT24ClearingType.Regular)
+                CbsClearingType = (cbsFtRequest.ClearingSession == ClearingSession.Regular)
                     ? CbsClearingType.Regular
                     : CbsClearingType.Hoc,
                 CbsCurrencyName = MapToProcessorCurrency(cbsFtRequest.CurrencyName),
@@ -738,8 +737,6 @@ namespace Allavo.Bacps.CbsMiddleware.CbsProviderProxy.ProxyBL {
                 t24TransactionProfile.CbsAuthorizationTxNo = cbsAuthorizationResponse.CbsTransactionNo;
                 t24TransactionProfile.LastErrorCode = null;
                 t24TransactionProfile.LastErrorMessage = null;
-                
-                t24TransactionProfile.CbsAuthorizationTxNo = cbsAuthorizationResponse.CbsTransactionNo;
                 t24TransactionProfile.Status = (int)TALLATORCbsProviderProxyEntityStatus.InwardAuthorizationPassed;
             }
             else
@@ -785,7 +782,7 @@ namespace Allavo.Bacps.CbsMiddleware.CbsProviderProxy.ProxyBL {
                     // configured order. For example, prefixes "01,02" with a 13-character account
                     // give two 15-character candidates: "01"+account is tried first, then
                     // "02"+account.
-                    mappedAccountIdList.AddRange(T24AccountPrefix.Select(prefix =>prefix+accountNumber).ToList());
+                    mappedAccountIdList.AddRange(T24AccountPrefix.Select(prefix =>prefix+accountNumber));
                 }
                 else
                 {
@@ -855,14 +852,14 @@ namespace Allavo.Bacps.CbsMiddleware.CbsProviderProxy.ProxyBL {
                 // first values loaded.
                 if (_tallatorT24CbsProxyConfig == null) {
                     _tallatorT24CbsProxyConfig = new TallatorT24CbsProxyConfig {
-                        CbsWebServiceUrl = ProxySettings.LoadSetting<string>(store, CbsWeServiceUrlKey),
+                        CbsWebServiceUrl = ProxySettings.LoadSetting<string>(store, CbsWebServiceUrlKey),
                         InputterUserId = ProxySettings.LoadSetting<string>(store, CbsInputterUserIdKey),
                         InputterPassword = ProxySettings.LoadSetting<string>(store, CbsInputterPasswordKey),
                         AuthorizerUserId = ProxySettings.LoadSetting<string>(store, CbsAuthorizerUserIdKey),
                         AuthorizerPassword = ProxySettings.LoadSetting<string>(store, CbsAuthorizerPasswordKey),
-                        CbsInputStringTemplateDir = ProxySettings.LoadSetting<string>(store, CbsInputStringTemplateDir),
+                        CbsInputStringTemplateDir = ProxySettings.LoadSetting<string>(store, CbsInputStringTemplateDirKey),
 
-                        CbsApiMethod = ProxySettings.LoadSetting<string>(store, CbsApiMiddlewareCommonMethodName),
+                        CbsApiMethod = ProxySettings.LoadSetting<string>(store, CbsApiMiddlewareCommonMethodNameKey),
                         CbsApiRefno = ProxySettings.LoadSetting<string>(store, CbsApiMiddlewareCommonRefKey),
                         CbsApiMiddlewareUserId = ProxySettings.LoadSetting<string>(store, CbsApiMiddlewareUserIdKey),
                         CbsApiMiddlearePassword = ProxySettings.LoadSetting<string>(store, CbsApiMiddlewarePasswordKey),
