@@ -14,12 +14,12 @@ namespace Allavo.Bacps.CbsMiddleware.CbsProviderProxy.Types.TALLATOR
         public string AuthorizerUserId;
         public string AuthorizerPassword;
         public string CbsApiMiddlewareUserId;
-        public string CbsApiMiddlearePassword;
+        public string CbsApiMiddlewarePassword;
         public string CbsApiMethod;
         public string CbsApiRefno;
 
         public string CbsInputStringTemplateDir;
-        public int ApiRequestTimeOunt;
+        public int ApiRequestTimeout;
         /// <summary>
         /// Several account prefixes are kept in one comma-separated string, which callers must
         /// split.
